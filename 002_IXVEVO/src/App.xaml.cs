@@ -729,6 +729,7 @@ namespace IXVEVO
                         success = VM.Install(false);
                         Thread.Sleep(25000);
                         success = VM.CheckForDevice();
+                        VM.CheckFirmware(false);
                     }
                     if (!VM.Configuration.AllowedValue.Contains(powersensitivity))
                     {

@@ -1,0 +1,25 @@
+using System.Resources;
+
+namespace IXVEVO
+{
+    /// <summary>
+    /// The texts of Strings.resx.
+    /// </summary>
+    public static class Strings
+    {
+        private static readonly ResourceManager Resources = new ResourceManager("IXVEVO.Strings", typeof(Strings).Assembly);
+
+        public static string Warning_GenericMessage { get { return Resources.GetString("Warning_GenericMessage"); } }
+        public static string Warning_Message_Display_Shutdown_Update { get { return Resources.GetString("Warning_Message_Display_Shutdown_Update"); } }
+        public static string Warning_Title_Peripheral { get { return Resources.GetString("Warning_Title_Peripheral"); } }
+        public static string Error_Configuration { get { return Resources.GetString("Error_Configuration"); } }
+        public static string Error_LoadFirmware { get { return Resources.GetString("Error_LoadFirmware"); } }
+        public static string Notify_ApproximateTime { get { return Resources.GetString("Notify_ApproximateTime"); } }
+        public static string Title { get { return Resources.GetString("Title"); } }
+        public static string Column_Name { get { return Resources.GetString("Column_Name"); } }
+        public static string Column_Installed { get { return Resources.GetString("Column_Installed"); } }
+        public static string Column_Package { get { return Resources.GetString("Column_Package"); } }
+        public static string Button_Continue { get { return Resources.GetString("Button_Continue"); } }
+        public static string Button_Cancel { get { return Resources.GetString("Button_Cancel"); } }
+    }
+}
