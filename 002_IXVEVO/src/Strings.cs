@@ -21,5 +21,12 @@ namespace IXVEVO
         public static string Column_Package { get { return Resources.GetString("Column_Package"); } }
         public static string Button_Continue { get { return Resources.GetString("Button_Continue"); } }
         public static string Button_Cancel { get { return Resources.GetString("Button_Cancel"); } }
+        public static string Error_Install { get { return Resources.GetString("Error_Install"); } }
+        public static string Question_ShutdownUpdate { get { return Resources.GetString("Question_ShutdownUpdate"); } }
+        public static string Radio_UpdateNow { get { return Resources.GetString("Radio_UpdateNow"); } }
+        public static string Radio_UpdateOffline { get { return Resources.GetString("Radio_UpdateOffline"); } }
+        public static string Button_Install { get { return Resources.GetString("Button_Install"); } }
+        public static string Button_Later { get { return Resources.GetString("Button_Later"); } }
+        public static string Button_Close { get { return Resources.GetString("Button_Close"); } }
     }
 }
