@@ -91,7 +91,8 @@ public class InstallerTests : IDisposable
     [Fact]
     public void RegistryFlagsAreKeptPerDockAndReset()
     {
-        WinRegistry dock = new WinRegistry("TEST" + Guid.NewGuid().ToString("N"));
+        string serial = "TEST" + Guid.NewGuid().ToString("N");
+        WinRegistry dock = new WinRegistry(serial);
         Assert.True(dock.IsOpened);
         dock.UpdateFirmwareAutoShutdown = dock.SHUTDOWN_UPDATE_BIT | dock.SILENT_UPDATE_BIT;
         dock.ErrorCode = 105;
@@ -102,5 +103,6 @@ public class InstallerTests : IDisposable
         dock.Reset();
         Assert.Equal(0, dock.UpdateFirmwareAutoShutdown);
         Assert.Equal(0, dock.ErrorCode);
+        Microsoft.Win32.Registry.LocalMachine.DeleteSubKey(WinRegistry.KeyPath + "\\" + serial);
     }
 }
