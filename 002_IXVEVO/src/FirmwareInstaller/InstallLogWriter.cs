@@ -42,7 +42,6 @@ namespace IXVEVO.FirmwareInstaller
         }
         public override void WriteLine(string value)
         {
-            Global.Log.Verbose(value);
             if (AllowWrite)
             {
                 base.WriteLine(string.Format("{0:u} {1}", DateTime.Now, value));
