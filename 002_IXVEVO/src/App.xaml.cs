@@ -333,7 +333,7 @@ namespace IXVEVO
             try
             {
                 // Only check for multiple instances if NOT notifying the user
-                AppRunningMutex = new Mutex(true, "Global\\{db5aadcc-6c8b-4931-8ab3-507cfec4c277}" + VM.Configuration.PackageName);
+                AppRunningMutex = new Mutex(false, "Global\\{db5aadcc-6c8b-4931-8ab3-507cfec4c277}" + VM.Configuration.PackageName);
                 if (!AppRunningMutex.WaitOne(TimeSpan.Zero, true) && !userNotify)
                 {
                     ReturnCode = ExitCode.ERROR_ALREADY_RUNING;
