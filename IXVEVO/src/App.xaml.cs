@@ -355,7 +355,7 @@ namespace IXVEVO
                 bool bRetVal;
                 string fullPath = Assembly.GetEntryAssembly().Location;
                 bRetVal = ProcessLauncher.LaunchProcessAsActiveUserWithAdminRights(string.Format("\"{0}\" -setup", fullPath));
-                ReturnCode = bRetVal ? 0 : ExitCode.ERROR_INSTALL_FAILED;
+                ReturnCode = bRetVal ? ExitCode.ERROR_SUCCESS : ExitCode.ERROR_INSTALL_FAILED;
                 Shutdown();
                 return;
             }
@@ -388,7 +388,7 @@ namespace IXVEVO
                     InstallLogWriter.Log.WriteLine("Removing device watcher");
                     success = OnDemand.Remove(VM.Configuration.PackageName);
                 }
-                ReturnCode = success ? 0 : ExitCode.ERROR_INSTALL_FAILED;
+                ReturnCode = success ? ExitCode.ERROR_SUCCESS : ExitCode.ERROR_INSTALL_FAILED;
                 Shutdown();
                 return;
             }
@@ -409,7 +409,7 @@ namespace IXVEVO
                         bool bRetVal;
                         string fullPath = Assembly.GetEntryAssembly().Location;
                         bRetVal = ProcessLauncher.LaunchProcessAsActiveUserWithAdminRights(string.Format("\"{0}\" -autoRelaunchSystem", fullPath));
-                        ReturnCode = bRetVal ? 0 : ExitCode.ERROR_INSTALL_FAILED;
+                        ReturnCode = bRetVal ? ExitCode.ERROR_SUCCESS : ExitCode.ERROR_INSTALL_FAILED;
                         Shutdown();
                         return;
                     }
@@ -443,7 +443,7 @@ namespace IXVEVO
                         string.Format("\"{0}\" -autoLaunchAfterShutdownUpdate", fullPath));
 
                 }
-                ReturnCode = bRetVal ? 0 : ExitCode.ERROR_INSTALL_FAILED;
+                ReturnCode = bRetVal ? ExitCode.ERROR_SUCCESS : ExitCode.ERROR_INSTALL_FAILED;
                 Shutdown();
                 return;
             }
@@ -472,7 +472,7 @@ namespace IXVEVO
                     bool bRetVal;
                     string fullPath = Assembly.GetEntryAssembly().Location;
                     bRetVal = ProcessLauncher.LaunchProcessAsActiveUserWithAdminRights(String.Format("\"{0}\" -usernotify", fullPath));
-                    ReturnCode = bRetVal ? 0 : ExitCode.ERROR_INSTALL_FAILED;
+                    ReturnCode = bRetVal ? ExitCode.ERROR_SUCCESS : ExitCode.ERROR_INSTALL_FAILED;
                     Shutdown();
                     return;
                 }
@@ -782,7 +782,7 @@ namespace IXVEVO
                         });
 
                         success = VM.Install(false);
-                        ReturnCode = success ? 0 : ExitCode.ERROR_INSTALL_FAILED;
+                        ReturnCode = success ? ExitCode.ERROR_SUCCESS : ExitCode.ERROR_INSTALL_FAILED;
 
                         Current.Dispatcher.Invoke(() =>
                         {
